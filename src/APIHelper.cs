@@ -154,7 +154,7 @@ namespace Dratalor.API
 
             // The XML is signed as given, so the serialized form must not change between signing
             // and sending.
-            dratalorParams.OrderXMLData = BaseOrder<Order>.SerializeAsXML(order, true);
+            dratalorParams.OrderXMLData = BaseXmlDataObject<Order>.SerializeAsXML(order, true);
 
             NameValueCollection nvc = new NameValueCollection();
             nvc.Add("dratalor_order_xml_data", dratalorParams.OrderXMLData);

@@ -195,11 +195,13 @@ namespace Dratalor.API
                 AccessTokenHttpMethod = accessTokenHttpMethod,
                 PostTransactionHttpMethod = postTransactionHttpMethod,
                 PostFutureTransactionHttpMethod = postFutureTransactionHttpMethod,
+                SimplePostHttpMethod = postFutureTransactionHttpMethod,
                 OAuthCallBackUri = oAuthCallBackUri,
                 RequestTokenBaseUri = requestTokenBaseUri,
                 AccessTokenBaseUri = accessTokenBaseUri,
                 PostTransactionBaseUri = postTransactionBaseUri,
                 PostFutureTransactionBaseUri = postFutureTransactionBaseUri,
+                SimplePostBaseUri = postFutureTransactionBaseUri,
                 DrataLorCallBackUri = drataLorCallBackUri,
             };
 

@@ -1,0 +1,10 @@
+namespace Dratalor.API
+{
+    public enum EHttpMethod
+    {
+        [StringValue("GET")]
+        GET,
+        [StringValue("POST")]
+        POST
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dratalor.API
+{
+    public interface IBuilder
+    {
+        APIParameters BuildAPIParameters();
+    }
+}
