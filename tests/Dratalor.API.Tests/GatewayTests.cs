@@ -101,11 +101,9 @@ namespace Dratalor.API.Tests
         {
             var order = new DratalorDirectOrderInfo() { Amount = "120.00", Description = "Car cover", PaymentMethod = "CARD", Reference = "policy-1" };
             var insurance = new DratalorInsuranceOrderInfo() { Registration = "AB12 CDE", Options = new List<InsuranceItem>() { new InsuranceItem() { Name = "Breakdown", Amount = "20.00" } } };
-            var queries = gateway.Helper("api/InsurancePayments");
-            int lastKey = queries.PostQueryInsurancePaymentsList(0).InsurancePaymentItems.DefaultIfEmpty(0).Max();
 
             Guid trackingGuid = Open(gateway.Helper("api/InsuranceOrderUrl", EHttpMethod.GET).PostGetDratalorInsuranceOrderUrl(order, insurance));
-            int key = queries.PostQueryInsurancePaymentsList(lastKey).InsurancePaymentItems.Single();
+            int key = gateway.Helper("api/InsurancePayments").PostQueryInsurancePaymentsList(0).InsurancePaymentItems.Single();
             DratalorInsurancePaymentItem item = gateway.Helper("api/InsurancePaymentItem").PostQueryInsurancePaymentItem(key);
 
             Assert.Equal(trackingGuid, item.TrackingGuid);
