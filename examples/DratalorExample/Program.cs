@@ -1,5 +1,6 @@
 // The caller's part of Dratalor.API, against the gateway whose base URL is the first argument.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Dratalor.API;
 
@@ -32,13 +33,18 @@ namespace DratalorExample
                     .DrataLorCallBackUri(new Uri(baseUri, "merchant/dratalor_callback")));
             }
 
+            // The token legs answer name=value pairs, split on '&' by APIHelper.
+            Dictionary<string, string> Pairs(string[] response)
+            {
+                return response.Select(pair => pair.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+            }
+
             var helper = Helper("api/DirectOrderInfo", EHttpMethod.POST);
-            var requestToken = helper.GetRequestToken().Select(pair => pair.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+            var requestToken = Pairs(helper.GetRequestToken());
             Console.WriteLine("request token: " + requestToken["oauth_token"]);
 
             // The verifier comes back to the OAuth callback once the user has approved at the gateway.
-            var accessToken = helper.GetAccessToken(requestToken["oauth_token"], requestToken["oauth_token_secret"], "user-approved")
-                .Select(pair => pair.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+            var accessToken = Pairs(helper.GetAccessToken(requestToken["oauth_token"], requestToken["oauth_token_secret"], "user-approved"));
             Console.WriteLine("access token: " + accessToken["oauth_token"]);
 
             Console.WriteLine("transaction URL: " + helper.BuildPostTransactionIdUri(accessToken["oauth_token"], accessToken["oauth_token_secret"],
