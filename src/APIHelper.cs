@@ -259,12 +259,12 @@ namespace Dratalor.API
             // A successful reply must begin with "dratalor_response_data="; for
             // "dratalor_response_data=42" the method returns "42". Any other body is thrown as the
             // exception message.
-            string data = String.Format("{0}=", "dratalor_response_data");
-            if (responseFromServer.StartsWith(data))
+            string responsePrefix = String.Format("{0}=", "dratalor_response_data");
+            if (responseFromServer.StartsWith(responsePrefix))
             {
                 // The remainder is returned undecoded, so callers receive it exactly as the server
                 // sent it.
-                string ret = responseFromServer.Substring(data.Length, responseFromServer.Length - data.Length);
+                string ret = responseFromServer.Substring(responsePrefix.Length, responseFromServer.Length - responsePrefix.Length);
                 return ret;
             }
             else
@@ -515,7 +515,7 @@ namespace Dratalor.API
         /// </summary>
         private static string MakeUrlRequest(Uri requestUri, string requestMethod)
         {
-            string oauthParams = string.Empty;
+            string responseBody = string.Empty;
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
@@ -529,14 +529,14 @@ namespace Dratalor.API
                         WithStreamReader(
                             reader =>
                             {
-                                oauthParams = reader.ReadToEnd();
+                                responseBody = reader.ReadToEnd();
                             },
                             new StreamReader(stream)
                         );
                     },
                     response.GetResponseStream());
                 }
-                return oauthParams;       
+                return responseBody;       
             }
             catch (WebException wex)
             {
@@ -544,22 +544,22 @@ namespace Dratalor.API
                 // failures rethrow without one.
                 if (wex.Response != null)
                 {
-                    string jsonString = wex.Message.ToString() + " ";
-                    string returnedStream = string.Empty;
+                    string message = wex.Message + " ";
+                    string errorBody = string.Empty;
                     WithStream(stream =>
                     {
                         WithStreamReader(
                             reader =>
                             {
-                                returnedStream = reader.ReadToEnd();
+                                errorBody = reader.ReadToEnd();
                             }, 
                             new StreamReader(stream)
                         );
                     },
                     wex.Response.GetResponseStream());
                    
-                    jsonString += returnedStream;
-                    throw new Exception(jsonString);
+                    message += errorBody;
+                    throw new Exception(message);
                 }
                 throw wex;
             }
