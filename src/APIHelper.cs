@@ -264,8 +264,7 @@ namespace Dratalor.API
             {
                 // The remainder is returned undecoded, so callers receive it exactly as the server
                 // sent it.
-                string ret = responseFromServer.Substring(responsePrefix.Length, responseFromServer.Length - responsePrefix.Length);
-                return ret;
+                return responseFromServer.Substring(responsePrefix.Length, responseFromServer.Length - responsePrefix.Length);
             }
             else
             {
@@ -575,7 +574,6 @@ namespace Dratalor.API
         /// </summary>
         static void WithStreamReader(Action<StreamReader> action, StreamReader reader)
         {
-            bool exceptionRaised = false;
             try
             {
                 action.Invoke(reader);
@@ -583,10 +581,7 @@ namespace Dratalor.API
             }
             finally
             {
-                if (!exceptionRaised)
-                {
-                    reader.Dispose();
-                }
+                reader.Dispose();
             }
         }
 
@@ -595,7 +590,6 @@ namespace Dratalor.API
         /// </summary>
         static void WithStream(Action<Stream> action, Stream stream)
         {
-            bool exceptionRaised = false;
             try
             {
                 action.Invoke(stream);
@@ -603,10 +597,7 @@ namespace Dratalor.API
             }
             finally
             {
-                if (!exceptionRaised)
-                {
-                    stream.Dispose();
-                }
+                stream.Dispose();
             }
         }
     }
