@@ -69,7 +69,7 @@ namespace DratalorGateway
                     return;
                 }
 
-                int status = 200;
+                HttpStatusCode status = HttpStatusCode.OK;
                 string body;
                 try
                 {
@@ -80,17 +80,17 @@ namespace DratalorGateway
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    status = 401;
+                    status = HttpStatusCode.Unauthorized;
                     body = ex.Message;
                 }
                 catch (Exception ex)
                 {
-                    status = 400;
+                    status = HttpStatusCode.BadRequest;
                     body = ex.Message;
                 }
 
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
+                context.Response.StatusCode = (int)status;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
